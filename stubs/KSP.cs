@@ -8,7 +8,7 @@ using UnityEngine;
 
 namespace KSP
 {
-	public enum StartState { None, Editor, Flying }
+	public enum StartState { Editor, Flying }
 
 	public class KSPField : Attribute
 	{

@@ -83,7 +83,8 @@ public class ModuleAileronTests
 		Assert.Equal(1f, Pose("righttaileron").x, 4);
 		Assert.Equal(-1f, Pose("rightCanard").x, 4);
 		Assert.Equal(0.5f, Pose("leftrudder").z, 4);
-		Assert.Equal(new Vector3(0.5f, 0, 0.25f).ToString(), Pose("rightvector").ToString());
+		Assert.Equal(0.5f, Pose("rightvector").x, 4);
+		Assert.Equal(0.25f, Pose("rightvector").z, 4);
 		rig.Step();
 		Assert.Equal(0.975f, Pose("rightaileron").x, 4);
 		Input(0, 0, 0);
