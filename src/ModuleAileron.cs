@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using KSP;
@@ -235,8 +236,8 @@ public class ModuleAileron: PartModule
 
 		var magnitude = vel.magnitude;
 		// Ratio of vertical to forward-and-vertical speed, from 0 to 1, used as the lift curve
-		// input. It is NaN when both components are zero.
-		float factorZ = Mathf.Abs(vel.z) / Mathf.Sqrt(Mathf.Pow(vel.y, 2) + Mathf.Pow(vel.z, 2));
+		// input. It is 0 when the vertical component is zero.
+		float factorZ = vel.z == 0 ? 0 : Mathf.Abs(vel.z) / Mathf.Sqrt(Mathf.Pow(vel.y, 2) + Mathf.Pow(vel.z, 2));
 		float AOA = lccurve.Evaluate(factorZ);
 		// Lift direction follows the sign of vertical velocity; zero is forced to positive so lift
 		// is never cancelled out.
@@ -304,7 +305,7 @@ public class ModuleAileron: PartModule
 
 		// With no pilot input the vessel's spin is zeroed every step, which holds the current
 		// attitude.
-		if ((pitch + yaw + roll) == 0) vessel.angularVelocity = Vector3.zero;
+		if (pitch == 0 && yaw == 0 && roll == 0) vessel.angularVelocity = Vector3.zero;
 
 		// Roll deflection uses pitchRange, so aileron throw is set by the same limit as pitch
 		// throw.
@@ -439,12 +440,12 @@ public class ModuleAileron: PartModule
             if (valStrings.Length >= 2)
             {
                 Vector4 val = Vector4.zero;
-                float.TryParse(valStrings[0], out val.x);
-                float.TryParse(valStrings[1], out val.y);
+                float.TryParse(valStrings[0], NumberStyles.Float, CultureInfo.InvariantCulture, out val.x);
+                float.TryParse(valStrings[1], NumberStyles.Float, CultureInfo.InvariantCulture, out val.y);
                 if (valStrings.Length == 4)
                 {
-                    float.TryParse(valStrings[2], out val.z);
-                    float.TryParse(valStrings[3], out val.w);
+                    float.TryParse(valStrings[2], NumberStyles.Float, CultureInfo.InvariantCulture, out val.z);
+                    float.TryParse(valStrings[3], NumberStyles.Float, CultureInfo.InvariantCulture, out val.w);
                 }
                 curve.Add(val.x, val.y, val.z, val.w);
             }

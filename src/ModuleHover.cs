@@ -97,12 +97,15 @@ public class ModuleHover: PartModule
 			// negated change in error, working as a damping term.
 			upwardSpeed -= diff;
 
-			// Proportional-plus-damping term scaled by max thrust, and capped at max thrust only
-			// from above.
+			// Proportional-plus-damping term scaled by max thrust, and capped at max thrust both
+			// ways.
 			float L=(diff- upwardSpeed*5)*maxTherust;
 
 			if(L>maxTherust){
 				L=maxTherust;
+			}
+			else if(L<-maxTherust){
+				L=-maxTherust;
 			}
 			Debug.Log(L);
 

@@ -1,3 +1,4 @@
+using System.Globalization;
 using KSP;
 using UnityEngine;
 using Xunit;
@@ -61,6 +62,15 @@ public class ModuleAileronTests
 	}
 
 	[Fact]
+	public void MovingOnlySidewaysGivesNoForce()
+	{
+		rig.Attach(new ModuleAileron());
+		rig.vessel.srfVelocity = new Vector3(10, 0, 0);
+		rig.Step();
+		Assert.Equal(0f, rig.part.force.magnitude);
+	}
+
+	[Fact]
 	public void AirbrakeGroupAddsDragAndOpensEveryBrake()
 	{
 		rig.Attach(new ModuleAileron());
@@ -100,5 +110,17 @@ public class ModuleAileronTests
 	public void StringToFloatCurveReadsKeysAndTangentsSkipsShortEntriesAndZeroesBadFields(string text, float time, float value)
 	{
 		Assert.Equal(value, ModuleAileron.stringToFloatCurve(text).Evaluate(time), 4);
+	}
+
+	[Fact]
+	public void StringToFloatCurveReadsDotDecimalsUnderACommaLocale()
+	{
+		var culture = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+		culture.NumberFormat.NumberDecimalSeparator = ",";
+		culture.NumberFormat.NumberGroupSeparator = ".";
+		var saved = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = culture;
+		try { Assert.Equal(1f, ModuleAileron.stringToFloatCurve("0,0;0.5,1;1,0").Evaluate(0.5f), 4); }
+		finally { CultureInfo.CurrentCulture = saved; }
 	}
 }

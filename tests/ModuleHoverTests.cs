@@ -58,7 +58,7 @@ public class ModuleHoverTests
 	}
 
 	[Fact]
-	public void HoverPushesTowardTheTargetCappedFromAboveAndTrimsTheThrottle()
+	public void HoverPushesTowardTheTargetCappedAtMaxThrustAndTrimsTheThrottle()
 	{
 		hover.Events["Activate"].Invoke();
 		rig.vessel.altitude = 99;
@@ -68,7 +68,7 @@ public class ModuleHoverTests
 		Assert.Equal(0.5f - (25f - 2 * 9.81f) / 50f, rig.vessel.ctrlState.mainThrottle, 4);
 		rig.vessel.altitude = 101;
 		rig.Step();
-		Assert.Equal((-1 - 5 * 2) * 50f, rig.part.force.y, 2);
+		Assert.Equal(-50f, rig.part.force.y);
 	}
 
 	[Fact]
