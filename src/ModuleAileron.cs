@@ -238,7 +238,7 @@ public class ModuleAileron: PartModule
 		// Ratio of vertical to forward-and-vertical speed, from 0 to 1, used as the lift curve
 		// input. It is 0 when the vertical component is zero.
 		float factorZ = vel.z == 0 ? 0 : Mathf.Abs(vel.z) / Mathf.Sqrt(Mathf.Pow(vel.y, 2) + Mathf.Pow(vel.z, 2));
-		float AOA = lccurve.Evaluate(factorZ);
+		float liftCoefficient = lccurve.Evaluate(factorZ);
 		// Lift direction follows the sign of vertical velocity; zero is forced to positive so lift
 		// is never cancelled out.
 		float factorZsign = Mathf.Sign(vel.z);
@@ -249,7 +249,7 @@ public class ModuleAileron: PartModule
 
 
 		//lift
-		Vector3 lift = (float)atmosphericDensity * Mathf.Pow(vel.y + Mathf.Min(AAoffset * 100, Mathf.Min(0, Mathf.Abs(100 - vel.y))), 2) * AOA * factorZsign * WingArea * -vessel.transform.forward;
+		Vector3 lift = (float)atmosphericDensity * Mathf.Pow(vel.y + Mathf.Min(AAoffset * 100, Mathf.Min(0, Mathf.Abs(100 - vel.y))), 2) * liftCoefficient * factorZsign * WingArea * -vessel.transform.forward;
 
 		//wingspan drag
 		Vector3 wd = (float)atmosphericDensity * vel.x * Mathf.Abs(vel.y) * yaws * -vessel.transform.right;

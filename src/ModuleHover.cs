@@ -68,8 +68,8 @@ public class ModuleHover: PartModule
 		var y = vessel.ctrlState.Y;
 		var z = vessel.ctrlState.Z;
 		var isEngineStop = false;
-		var maxTherust = 0f;
-		var finalTherust = 0f;
+		var maxThrust = 0f;
+		var finalThrust = 0f;
 		var verticalspeed = (float)vessel.verticalSpeed;
 		Vector3 grav = FlightGlobals.getGeeForceAtPosition(vessel.transform.position);
 		// If several engine modules exist, the last one found sets the thrust values.
@@ -77,11 +77,11 @@ public class ModuleHover: PartModule
 			if (mod.moduleName == "ModuleEngines"){
 				ModuleEngines engines = (ModuleEngines)mod;
 				isEngineStop = engines.flameout;
-				maxTherust = engines.maxThrust;
-				finalTherust = engines.finalThrust;
+				maxThrust = engines.maxThrust;
+				finalThrust = engines.finalThrust;
 			}
 		}
-		Debug.Log(maxTherust);
+		Debug.Log(maxThrust);
 
 		if (isEngineStop) {
 			Deactivate();
@@ -99,13 +99,13 @@ public class ModuleHover: PartModule
 
 			// Proportional-plus-damping term scaled by max thrust, and capped at max thrust both
 			// ways.
-			float L=(diff- upwardSpeed*5)*maxTherust;
+			float L=(diff- upwardSpeed*5)*maxThrust;
 
-			if(L>maxTherust){
-				L=maxTherust;
+			if(L>maxThrust){
+				L=maxThrust;
 			}
-			else if(L<-maxTherust){
-				L=-maxTherust;
+			else if(L<-maxThrust){
+				L=-maxThrust;
 			}
 			Debug.Log(L);
 
@@ -115,8 +115,8 @@ public class ModuleHover: PartModule
 
 			// Hover is kept only while the engine can lift the vessel's weight; otherwise the
 			// throttle is set to full and hover is switched off.
-			if(maxTherust>vessel.totalMass*grav.magnitude){
-				float nextthrottle=(finalTherust-(float)vessel.totalMass*grav.magnitude)/maxTherust;
+			if(maxThrust>vessel.totalMass*grav.magnitude){
+				float nextthrottle=(finalThrust-(float)vessel.totalMass*grav.magnitude)/maxThrust;
 				vessel.ctrlState.mainThrottle -= nextthrottle;
 			}
 			else{

@@ -43,11 +43,11 @@ namespace ModuleAileronCal
 
 		public double deflectionLift(float AoAdegrees)
 		{
-			double cosDefelct = Math.Cos(AoAdegrees * Math.PI / 180);
+			double cosDeflect = Math.Cos(AoAdegrees * Math.PI / 180);
 			double cosUp = Math.Cos(upDegrees(AoAdegrees) * Math.PI / 180);
 			// Zero at 0 and at 90 degrees of attack. At 45 degrees cosUp is about -0.707, giving
 			// about 0.707 * 0.293 * 0.707, roughly 0.146.
-			return -cosUp * (1 - Math.Abs(cosUp)) * cosDefelct;
+			return -cosUp * (1 - Math.Abs(cosUp)) * cosDeflect;
 		}
 
 		/// <summary>
