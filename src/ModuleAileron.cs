@@ -258,7 +258,7 @@ public class ModuleAileron: PartModule
 		// craft.
 		if (wd.magnitude > vessel.totalMass * maxgee)
 		{
-			wd *= (float)(vessel.totalMass * maxgee / wd.magnitude);
+			wd *= vessel.totalMass * maxgee / wd.magnitude;
 		}
 
 		//yawing
@@ -272,7 +272,7 @@ public class ModuleAileron: PartModule
 
 		if (pd.magnitude > vessel.totalMass * maxgee)
 		{
-			pd *= (float)(vessel.totalMass * maxgee / pd.magnitude);
+			pd *= vessel.totalMass * maxgee / pd.magnitude;
 		}
 
 		//pitching

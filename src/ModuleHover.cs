@@ -61,16 +61,10 @@ public class ModuleHover: PartModule
 
 		// Only the active vessel hovers, so control input from other vessels is never read here.
 		if (!HighLogic.LoadedSceneIsFlight || !vessel.isActiveVessel) return;
-		var pitch = vessel.ctrlState.pitch;
-		var roll = vessel.ctrlState.roll;
-		var yaw = vessel.ctrlState.yaw;
-		var x = vessel.ctrlState.X;
 		var y = vessel.ctrlState.Y;
-		var z = vessel.ctrlState.Z;
 		var isEngineStop = false;
 		var maxThrust = 0f;
 		var finalThrust = 0f;
-		var verticalspeed = (float)vessel.verticalSpeed;
 		Vector3 grav = FlightGlobals.getGeeForceAtPosition(vessel.transform.position);
 		// If several engine modules exist, the last one found sets the thrust values.
 		foreach (PartModule mod in part.Modules){
@@ -116,7 +110,7 @@ public class ModuleHover: PartModule
 			// Hover is kept only while the engine can lift the vessel's weight; otherwise the
 			// throttle is set to full and hover is switched off.
 			if(maxThrust>vessel.totalMass*grav.magnitude){
-				float nextthrottle=(finalThrust-(float)vessel.totalMass*grav.magnitude)/maxThrust;
+				float nextthrottle=(finalThrust-vessel.totalMass*grav.magnitude)/maxThrust;
 				vessel.ctrlState.mainThrottle -= nextthrottle;
 			}
 			else{

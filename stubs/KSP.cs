@@ -88,7 +88,7 @@ namespace KSP
 
 	public class FlightCtrlState
 	{
-		public float pitch, roll, yaw, X, Y, Z, mainThrottle;
+		public float pitch, roll, yaw, Y, mainThrottle;
 	}
 
 	public class ActionGroupList
@@ -100,7 +100,7 @@ namespace KSP
 
 	public class Vessel
 	{
-		public double altitude, verticalSpeed;
+		public double altitude;
 		public bool isActiveVessel;
 		public FlightCtrlState ctrlState = new FlightCtrlState();
 		public Transform transform = new Transform();
