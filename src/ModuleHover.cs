@@ -110,8 +110,8 @@ public class ModuleHover: PartModule
 			// Hover is kept only while the engine can lift the vessel's weight; otherwise the
 			// throttle is set to full and hover is switched off.
 			if(maxThrust>vessel.totalMass*grav.magnitude){
-				float nextthrottle=(finalThrust-vessel.totalMass*grav.magnitude)/maxThrust;
-				vessel.ctrlState.mainThrottle -= nextthrottle;
+				float excessThrottle=(finalThrust-vessel.totalMass*grav.magnitude)/maxThrust;
+				vessel.ctrlState.mainThrottle -= excessThrottle;
 			}
 			else{
 				vessel.ctrlState.mainThrottle=1f;
